@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base GestureObject behaviour unchanged.
+/// </summary>
+public class NewYearBlessingController : GestureObject
+{
+	public NewYearBlessingController()
+	{
+
+	}
+}

@@ -1,0 +1,9 @@
+using DetectedGesture;
+using UnityEngine;
+
+/// <summary>
+/// Uses the base GestureObject behaviour unchanged.
+/// </summary>
+public class ScaledObject : GestureObject
+{
+}

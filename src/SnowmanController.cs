@@ -1,0 +1,10 @@
+using DetectedGesture;
+using UnityEngine;
+
+/// <summary>
+/// Uses the base GestureObject behaviour unchanged.
+/// </summary>
+public class SnowmanController : GestureObject
+{
+
+}

@@ -1,0 +1,7 @@
+using DetectedGesture;
+using UnityEngine;
+
+public class TrakerController : GestureObject
+{
+
+}
