@@ -14,7 +14,7 @@ public abstract class GestureObject : MonoBehaviour
 					   DualHands = 2,           // both hands must make the gesture
 					   DualHandsAverage = 3,    // as long as one hand make the gesture trigger
 	};
-	public enum Interaction { Move, Stay, ScaleAndMove };
+	public enum Interaction { Move, Stay, ScaleAndMove, NumOfHand };
 	
 	[System.Serializable]
 	public class DetectionFilter

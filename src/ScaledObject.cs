@@ -1,4 +1,4 @@
-using DetectedGesture;
+using static DetectedGesture;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,4 @@
-using DetectedGesture;
+using static DetectedGesture;
 using UnityEngine;
 
 public class SnowParticleController : GestureObject
@@ -18,7 +18,7 @@ public class SnowParticleController : GestureObject
     public override void TriggerInteraction(SingleInteraction singleInteraction, Hand hand)
     {
         // A hand-count interaction pauses the snow; detecting the gesture again resumes it.
-        if (singleInteraction.Interaction == InteractionTitle.NumOfHand)
+        if (singleInteraction.Interaction == Interaction.NumOfHand)
         {
             _GetSnowParticle();
             if (snow != null)

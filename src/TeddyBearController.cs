@@ -1,4 +1,4 @@
-using DetectedGesture;
+using static DetectedGesture;
 using UnityEngine;
 
 public class TeddyBearController : GestureObject

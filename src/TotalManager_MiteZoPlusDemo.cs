@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DetectedGesture;
+using static DetectedGesture;
 using UnityEngine;
 
 /// <summary>
