@@ -18,6 +18,11 @@ public class AdManager : SingletonMonoBehaviourClass<AdManager> {
 	/// </summary>
 	bool m_isShowingBanner = true;
 
+	void Start()
+	{
+		Init();
+	}
+
 	public void Init()
 	{
 

@@ -73,6 +73,7 @@ public class HeartParticleObj : MonoBehaviour
 
 	public void End()
 	{
+		loop = false;
 	}
 	
 	

@@ -41,6 +41,7 @@ namespace PELTARO
         {
             // ゲームオブジェクトが消えないようにしておく.
             DontDestroyOnLoad(gameObject);
+            s_Instance = this as T;
         }
 
         /// <summary>
