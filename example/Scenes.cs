@@ -64,8 +64,9 @@ public class Scene
 
     public T Gesture<T>() where T : GestureObject { return (T)Gestures[typeof(T)]; }
 
-    /// <summary>Builds the scene as its scene file holds it, loads it and, in the editor, turns the simulator on again.</summary>
-    public static Scene Build(string name, bool android, bool buffer)
+    /// <summary>Builds the scene as its scene file holds it, loads it and, in the editor, turns the simulator on again.
+    /// beforeLoad may change the machine (Player settings) or the built scene before it loads.</summary>
+    public static Scene Build(string name, bool android, bool buffer, Action<Scene> beforeLoad = null)
     {
         if (Array.IndexOf(Names, name) < 0) throw new ArgumentException("unknown scene: " + name);
         Player.Reset();
@@ -82,6 +83,7 @@ public class Scene
         scene._Common(buffer);
         if (name == "MiteZoPlusDemo") scene._MiteZoPlusDemo();
         else scene._CameraApp(name == "ARCameraApp");
+        if (beforeLoad != null) beforeLoad(scene);
         Player.Load();
         if (!android) scene.Simulator.gameObject.SetActive(true);
         return scene;

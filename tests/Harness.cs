@@ -22,8 +22,8 @@ public static class Harness
                 if (!field.IsLiteral) s_Statics.Add(new KeyValuePair<FieldInfo, object>(field, field.GetValue(null)));
     }
 
-    /// <summary>Builds the scene as the example does, after a fresh launch.</summary>
-    public static Scene Launch(string name, bool android = false, bool buffer = false)
+    /// <summary>Builds the scene as the example does, after a fresh launch; beforeLoad runs just before the load.</summary>
+    public static Scene Launch(string name, bool android = false, bool buffer = false, Action<Scene> beforeLoad = null)
     {
         Player.Reset();
         foreach (KeyValuePair<FieldInfo, object> s in s_Statics)
@@ -36,6 +36,6 @@ public static class Harness
             }
             if (!s.Key.IsInitOnly) s.Key.SetValue(null, value);
         }
-        return Scene.Build(name, android, buffer);
+        return Scene.Build(name, android, buffer, beforeLoad);
     }
 }
