@@ -141,7 +141,7 @@ namespace UnityEngine
             foreach (Component c in go.GetComponentsInChildren<Component>(true))
             {
                 Behaviour b = c as Behaviour;
-                if (b == null || !IsIn(c.gameObject, go, nowActive)) continue;
+                if (b == null || !_Follows(c.gameObject, go)) continue;
                 if (nowActive && !b.m_Awoken) _Wake(c);
                 else if (b.m_Awoken && b.enabled) Send(b, nowActive ? "OnEnable" : "OnDisable");
                 if (!nowActive) s_Routines.RemoveAll(r => r.Owner == b);
@@ -149,7 +149,7 @@ namespace UnityEngine
         }
 
         // whether the object's activity in the hierarchy follows the change of root
-        private static bool IsIn(GameObject go, GameObject root, bool nowActive)
+        private static bool _Follows(GameObject go, GameObject root)
         {
             for (GameObject g = go; g != root; g = g.transform.parent.gameObject)
                 if (!g.activeSelf) return false;
@@ -265,10 +265,10 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { LinuxEditor, WindowsEditor, OSXEditor, Android, IPhonePlayer }
-    public enum KeyCode { None, Escape, Space }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public enum RuntimePlatform { LinuxEditor, Android }
+    public enum KeyCode { None, Escape }
+    public enum TouchPhase { Began, Moved, Ended }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public struct Touch
     {
@@ -287,8 +287,8 @@ namespace UnityEngine
     {
         public static int targetFrameRate = -1;
         public static RuntimePlatform platform { get { return Player.Platform; } }
-        public static bool isEditor { get { return Player.Platform.ToString().EndsWith("Editor"); } }
-        public static bool isMobilePlatform { get { return Player.Platform == RuntimePlatform.Android || Player.Platform == RuntimePlatform.IPhonePlayer; } }
+        public static bool isEditor { get { return Player.Platform == RuntimePlatform.LinuxEditor; } }
+        public static bool isMobilePlatform { get { return Player.Platform == RuntimePlatform.Android; } }
         public static void Quit() { Player.QuitRequested = true; }
     }
 
