@@ -26,9 +26,6 @@ namespace UnityEngine
 
         protected AndroidJavaObject(Type javaClass) { m_Class = javaClass; }
 
-        /// <summary>The Java-side object behind this reference.</summary>
-        public object JavaObject { get { return m_Object; } }
-
         internal static Type _Resolve(string className)
         {
             Type type = typeof(AndroidJavaObject).Assembly.GetType(className);
