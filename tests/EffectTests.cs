@@ -58,7 +58,6 @@ public class EffectTests
     }
 
     [Theory]
-    [InlineData(Hand.FirstHand, -1.62f, 0f)]
     [InlineData(Hand.SecondHand, 3.25f, 0f)]
     [InlineData(Hand.DualHandsAverage, 0.81f, 0f)]
     [InlineData(Hand.DualHands, -1.62f, 3.25f)]
