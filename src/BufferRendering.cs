@@ -51,6 +51,8 @@ public class BufferRendering : MonoBehaviour {
 
     // Update is called once per frame
     void Update () {
+        // The camera's native texture changes when the camera is flipped and restarted.
+        m_Texture2D.UpdateExternalTexture (CameraImage.Instance.NativeImagePtr);
         _AddNewFrame ();
 
         m_CameraRenderer.material.mainTexture = FrameList [0].RenderingTexture;

@@ -12,6 +12,11 @@ public class ButtonSwitchCamera : MonoBehaviour
         CameraImage.OnCameraStarted += CameraStartedCallback;
     }
 
+    void OnDestroy()
+    {
+        CameraImage.OnCameraStarted -= CameraStartedCallback;
+    }
+
     // Update is called once per frame
     void Update()
     {

@@ -183,8 +183,8 @@ public class CameraImage : MonoBehaviour {
     }
         
     /// <summary>
-    /// Assumes the webcam delivers exactly CameraImageWidth by CameraImageHeight pixels, since
-    /// m_ImageBytes was sized from those. An empty pixel array leaves the buffer unchanged, so the
+    /// m_ImageBytes is sized from CameraImageWidth by CameraImageHeight; a larger frame from the
+    /// webcam is cut to that size. An empty pixel array leaves the buffer unchanged, so the
     /// previous frame is copied again.
     /// </summary>
     public void UpdateImage() {
@@ -204,7 +204,7 @@ public class CameraImage : MonoBehaviour {
             // bytes are copied.
             mHandle = GCHandle.Alloc(colors, GCHandleType.Pinned);
             mHandlePtr = mHandle.AddrOfPinnedObject();
-            Marshal.Copy(mHandlePtr, m_ImageBytes, 0, lengthOfColor32 * 4);
+            Marshal.Copy(mHandlePtr, m_ImageBytes, 0, Math.Min(lengthOfColor32 * 4, m_ImageBytes.Length));
         }
         finally {
             // Frees only a handle that was actually allocated, so a failed Alloc does not throw

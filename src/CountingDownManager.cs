@@ -45,14 +45,17 @@ public class CountingDownManager : MonoBehaviour
 
     private IEnumerator CountingDown()
     {
-        m_ImageCountingDownNumber.enabled = true;
+        if (m_ImageCountingDownNumber != null)
+            m_ImageCountingDownNumber.enabled = true;
         while (m_CurrentCountingDownNumber >= 0)
         {
-            m_ImageCountingDownNumber.sprite = m_ImageSources[m_CurrentCountingDownNumber];
+            if (m_ImageCountingDownNumber != null)
+                m_ImageCountingDownNumber.sprite = m_ImageSources[m_CurrentCountingDownNumber];
             --m_CurrentCountingDownNumber;
             yield return new WaitForSeconds(1);
         }
-        m_ImageCountingDownNumber.enabled = false;
+        if (m_ImageCountingDownNumber != null)
+            m_ImageCountingDownNumber.enabled = false;
 
         // Dispatches by the button's current mode, not by whoever started the countdown.
         _OnCountingDownFinished();

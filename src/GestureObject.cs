@@ -88,8 +88,8 @@ public abstract class GestureObject : MonoBehaviour
 	/// </summary>
 	protected float m_LastValidDistance = 0;
 	/// <summary>
-	/// ScaleAndMove moves and scales only while this is true; it is set only in the DualHands show
-	/// path.
+	/// ScaleAndMove moves and scales only while this is true; it is set in the DualHands show path,
+	/// and always while HideIfNotTriggered is off.
 	/// </summary>
 	protected bool m_GestureObjectTriggered = false;
 
@@ -103,7 +103,7 @@ public abstract class GestureObject : MonoBehaviour
 
 	#region MonoBehavior Function     
 	/// <summary>
-	/// Subscribes to static events without unsubscribing, so this object stays referenced by them.
+	/// Subscribes to static events; OnDestroy unsubscribes, so a destroyed object is not reached.
 	/// </summary>
 	void Awake()
 	{
@@ -112,22 +112,27 @@ public abstract class GestureObject : MonoBehaviour
 
 		// this way can avoid many (most) update instruction on GestureObject scripts, 
 		// because if the object has no child, update instruction won't be executed
-		if (null == GestureGameObject)
+		if (null == GestureGameObject || GestureGameObject.Count == 0)
 		{
-			// Uses only the first child; with no children the script is disabled, but
-			// GestureGameObject[0] below is still read.
+			// Uses only the first child; with no children the script is disabled.
 			GestureGameObject = new List<GameObject>();
 			if (transform.childCount > 0)
 				GestureGameObject.Add(transform.GetChild(0).gameObject);
 			else
 				enabled = false;
 		}
-		// Needs at least one entry in GestureGameObject, otherwise this throws.
-		m_InitialScaleFactor = GestureGameObject[0].transform.localScale.x;
+		if (GestureGameObject.Count > 0)
+			m_InitialScaleFactor = GestureGameObject[0].transform.localScale.x;
 		foreach (SingleInteraction singleinteraction in AllInteractions)
 			singleinteraction.Triggered = new bool[3];
 		m_AnimationArray = GetComponentsInChildren<Animation>(true);
 		CameraImage.OnCameraReadyToFlip += ResetGestureObject;
+	}
+
+	void OnDestroy()
+	{
+		GarviNiaColorGesture.OnGestureProcessed -= GestureProcessedCallback;
+		CameraImage.OnCameraReadyToFlip -= ResetGestureObject;
 	}
 
 	// write your own OnEnable in children class
@@ -193,16 +198,17 @@ public abstract class GestureObject : MonoBehaviour
 		if (!HideIfNotTriggered)
 		{
 			_ActiveAllGameObjects(true);
+			m_GestureObjectTriggered = true;
 			return;
 		}
 		bool firsthand = false, secondhand = false, dualhands = false, hadhanddual = false;
-		// Each pass overwrites the flags, so only the last interaction in the list decides.
+		// Each pass adds its flags, so any triggered interaction counts.
 		for (int i = 0; i < AllInteractions.Count; i++)
 		{
-			firsthand = AllInteractions[i].Triggered[0];
-			secondhand = AllInteractions[i].Triggered[1];
-			dualhands = AllInteractions[i].Triggered[2];
-			hadhanddual = (AllInteractions[i].hand == Hand.DualHands);
+			firsthand |= AllInteractions[i].Triggered[0];
+			secondhand |= AllInteractions[i].Triggered[1];
+			dualhands |= AllInteractions[i].Triggered[2];
+			hadhanddual |= (AllInteractions[i].hand == Hand.DualHands);
 		}
 
 		if (!hadhanddual)
@@ -465,7 +471,7 @@ public abstract class GestureObject : MonoBehaviour
 			case Hand.DualHands:
 				GestureGameObject[0].transform.position = Vector3.Lerp(GestureGameObject[0].transform.position, pos1, Time.deltaTime * ObjectSpeed);
 				// The second object follows only when the two hand positions pass IsHandValid.
-				if(GarviNiaColorGesture.IsHandValid(GarviNiaColorGesture.FirstGesture.PosInScreen, GarviNiaColorGesture.SecondGesture.PosInScreen))
+				if(GestureGameObject.Count > 1 && GarviNiaColorGesture.IsHandValid(GarviNiaColorGesture.FirstGesture.PosInScreen, GarviNiaColorGesture.SecondGesture.PosInScreen))
 				{
 					GestureGameObject[1].transform.position = Vector3.Lerp(GestureGameObject[1].transform.position, pos2, Time.deltaTime * ObjectSpeed);
 				}
@@ -489,6 +495,8 @@ public abstract class GestureObject : MonoBehaviour
 		int i_UsedHand = 0;
 		for (int i = 0; i < 3; i++)
 		{
+			// A slot without a hand keeps its last title and position, so it is skipped.
+			if (!GarviNiaColorGesture.GestureList[i].Exists) continue;
 			if (GarviNiaColorGesture.GestureList[i].Title == singleInteraction.Gesture)
 			{
 				pos1 = new Vector3(GarviNiaColorGesture.GestureList[i].PosInScreen.x, GarviNiaColorGesture.GestureList[i].PosInScreen.y,
@@ -556,10 +564,10 @@ public abstract class GestureObject : MonoBehaviour
 			return;
 		}
 
-		// add up fake hands to enable update which above caused, and just split the second hand on random place
+		// add up fake hands to enable update which above caused, the second hand mirrored across the main gesture
 		if (pos3 == Vector3.zero)
 		{
-			pos3 = new Vector3((pos1.x - pos2.x) / 2, (pos1.y - pos2.y) / 2, GarviNiaColorGesture.CameraImagePositionZ);
+			pos3 = new Vector3(2 * pos1.x - pos2.x, 2 * pos1.y - pos2.y, GarviNiaColorGesture.CameraImagePositionZ);
 		}
 
 		// Now taking care of scaling

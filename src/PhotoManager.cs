@@ -55,28 +55,33 @@ public class PhotoManager : MonoBehaviour
 
         if (Application.isEditor)
             pathAndroidRootOnDevice = "../";
-        if (!System.IO.Directory.Exists(pathAndroidRootOnDevice))
+        string filename;
+        try
         {
-            System.IO.Directory.CreateDirectory(pathAndroidRootOnDevice);
+            if (!System.IO.Directory.Exists(pathAndroidRootOnDevice))
+            {
+                System.IO.Directory.CreateDirectory(pathAndroidRootOnDevice);
+            }
+            // Names have second resolution, so two photos taken within the same second overwrite each
+            // other.
+            filename = System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".png";
+            System.IO.File.WriteAllBytes(pathAndroidRootOnDevice + filename, bytes);
         }
-        // Names have second resolution, so two photos taken within the same second overwrite each
-        // other.
-        string filename = System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".png";
-        System.IO.File.WriteAllBytes(pathAndroidRootOnDevice + filename, bytes);
-
-        Destroy(t2D);
-        // Detach the camera and clear the active render target before destroying rt, so the camera
-        // does not keep rendering into a freed texture.
-        m_MainCamera.targetTexture = null;
-        RenderTexture.active = null;
-        Destroy(rt);
+        finally
+        {
+            Destroy(t2D);
+            // Detach the camera and clear the active render target before destroying rt, so the camera
+            // does not keep rendering into a freed texture; done even when writing failed.
+            m_MainCamera.targetTexture = null;
+            RenderTexture.active = null;
+            Destroy(rt);
+            m_InTakePicture = false;
+        }
 
         if (Application.platform == RuntimePlatform.Android)
         {
             GarviNiaColorGesture.Instance.RefreshAndroidGallery(pathAndroidRootOnDevice + filename);
         }
-
-        m_InTakePicture = false;
     }
 
     public void OnTriggered()

@@ -35,6 +35,8 @@ public class SparksParticleController : GestureObject
         // otherwise up to two single-hand gestures give the hand positions.
         for (int i = 0; i < 3; ++i)
         {
+            // A slot without a hand keeps its last title and position, so it is skipped.
+            if (!GarviNiaColorGesture.GestureList[i].Exists) continue;
             if (GarviNiaColorGesture.GestureList[i].Title == singleInteraction.Gesture)
             {
                 midPoint = new Vector3(GarviNiaColorGesture.GestureList[i].PosInScreen.x, GarviNiaColorGesture.GestureList[i].PosInScreen.y, GarviNiaColorGesture.CameraImagePositionZ);
@@ -84,7 +86,7 @@ public class SparksParticleController : GestureObject
 
         if (handPos2 == Vector3.zero)
         {
-            handPos2 = new Vector3((midPoint.x - handPos1.x) / 2.0f, (midPoint.y - handPos1.y) / 2.0f, GarviNiaColorGesture.CameraImagePositionZ);
+            handPos2 = new Vector3(2.0f * midPoint.x - handPos1.x, 2.0f * midPoint.y - handPos1.y, GarviNiaColorGesture.CameraImagePositionZ);
         }
 
         if (handPos1.x > handPos2.x)

@@ -151,8 +151,9 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
             // at the shrunk size relative to full size.
             float xScale = InstructionShrinkWidth / m_CurrentInstruction.rect.width;
             float yScale = InstructionShrinkHeight / m_CurrentInstruction.rect.height;
-            DOTween.To(() => m_CurrentInstruction.sizeDelta,
-                x => m_CurrentInstruction.sizeDelta = x, new Vector2(InstructionShrinkWidth, InstructionShrinkHeight), InstructionShrinkDuration).
+            RectTransform instruction = m_CurrentInstruction;
+            DOTween.To(() => instruction.sizeDelta,
+                x => instruction.sizeDelta = x, new Vector2(InstructionShrinkWidth, InstructionShrinkHeight), InstructionShrinkDuration).
                 SetEase(InstructionShrinkEaseType).
                 OnComplete(() => {   //-- since the instruction is hide, set the Rect to null to avoid confusion and extra gesture checking
                     m_IsInstructionMoving = false;
@@ -200,10 +201,10 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
             CanvasGroup discanvasgroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
             RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
 
-            // The alpha and scale tweens use the shrink duration, so they can end before or after
-            // this size tween; only this tween clears the moving flag.
-            DOTween.To(() => m_CurrentInstruction.sizeDelta,
-                x => m_CurrentInstruction.sizeDelta = x, new Vector2(width, height), InstructionExpandDuration)
+            // The alpha and scale tweens run as long as this size tween; only this tween clears the
+            // moving flag.
+            DOTween.To(() => t.Instructions.sizeDelta,
+                x => t.Instructions.sizeDelta = x, new Vector2(width, height), InstructionExpandDuration)
                 .SetEase(InstructionExpandEaseType)
                 .OnComplete(() => {
                     m_IsInstructionMoving = false;
@@ -212,14 +213,14 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
                 .Play();
             if (discanvasgroup != null) {
                 DOTween.To(() => discanvasgroup.alpha,
-                    x => discanvasgroup.alpha = x, 1, InstructionShrinkDuration)   
+                    x => discanvasgroup.alpha = x, 1, InstructionExpandDuration)   
                     .SetEase(InstructionAlphaEaseType)
                     .Play();
             }
             if (disrect != null) {
                 DOTween.To(() => disrect.localScale,    //-- backgroud of instruction
-                    x => disrect.localScale = x, new Vector3(1, 1, 1), InstructionShrinkDuration)
-                    .SetEase(InstructionShrinkEaseType)
+                    x => disrect.localScale = x, new Vector3(1, 1, 1), InstructionExpandDuration)
+                    .SetEase(InstructionExpandEaseType)
                     .Play();
             }
             if (m_InstructionButton != null) {
@@ -254,6 +255,11 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
         else                        _LockFPS(-1);
 
         TickCounter.instance.EndCount("TotalManager_ARCameraApp_Awake");        
+    }
+
+    void OnDestroy() {
+        GarviNiaColorGesture.OnGestureProcessed -= GestureProcessedCallback;
+        CameraFilterPack_Distortion_ShockWaveManual.OnEffectFinished -= EffectFinishedCallback;
     }
 
     void Start() {

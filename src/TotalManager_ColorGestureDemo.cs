@@ -142,7 +142,8 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 			float xScale = InstructionShrinkWidth / m_CurrentInstruction.rect.width;
 			float yScale = InstructionShrinkHeight / m_CurrentInstruction.rect.height;
 
-			DOTween.To(() => m_CurrentInstruction.sizeDelta, x => m_CurrentInstruction.sizeDelta = x, new Vector2(InstructionShrinkWidth, InstructionShrinkHeight), InstructionShrinkDuration)
+			RectTransform instruction = m_CurrentInstruction;
+			DOTween.To(() => instruction.sizeDelta, x => instruction.sizeDelta = x, new Vector2(InstructionShrinkWidth, InstructionShrinkHeight), InstructionShrinkDuration)
 				.SetEase(InstructionShrinkEaseType)
 				.OnComplete(() => {
 					m_IsInstructionMoving = false;
@@ -193,7 +194,7 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 			Image disimage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
 			RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
 
-			DOTween.To(() => m_CurrentInstruction.sizeDelta, x => m_CurrentInstruction.sizeDelta = x, new Vector2(rWidth, rHeight), InstructionExpandDuration)
+			DOTween.To(() => stage.Instructions.sizeDelta, x => stage.Instructions.sizeDelta = x, new Vector2(rWidth, rHeight), InstructionExpandDuration)
 				.SetEase(InstructionExpandEaseType)
 				.OnComplete(()=> {
 					m_IsInstructionMoving = false;
@@ -209,8 +210,8 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 			if (disrect != null)
 			{
 				// Restores the child to scale 1 so it fills the expanded panel again.
-				DOTween.To(() => disrect.localScale, x => disrect.localScale = x, new Vector3(1f, 1f, 1f), InstructionShrinkDuration)
-					.SetEase(InstructionShrinkEaseType)
+				DOTween.To(() => disrect.localScale, x => disrect.localScale = x, new Vector3(1f, 1f, 1f), InstructionExpandDuration)
+					.SetEase(InstructionExpandEaseType)
 					.Play();
 			}
 			if (m_InstructionButton != null)
@@ -244,6 +245,12 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 		// built m_EnabledStageList; the handlers check isActiveAndEnabled.
 		GarviNiaColorGesture.OnGestureProcessed += GestureProcessedCallback;
 		CameraFilterPack_Distortion_ShockWaveManual.OnEffectFinished += EffectFinishedCallback;
+	}
+
+	private void OnDestroy()
+	{
+		GarviNiaColorGesture.OnGestureProcessed -= GestureProcessedCallback;
+		CameraFilterPack_Distortion_ShockWaveManual.OnEffectFinished -= EffectFinishedCallback;
 	}
 
 	private void Start()

@@ -86,6 +86,12 @@ public class TotalManager_MiteZoPlusDemo : MonoBehaviour
         CameraFilterPack_Distortion_ShockWaveManual.OnEffectFinished += EffectFinishedCallback;
     }
 
+    private void OnDestroy()
+    {
+        GarviNiaColorGesture.OnGestureProcessed -= GestureProcessedCallback;
+        CameraFilterPack_Distortion_ShockWaveManual.OnEffectFinished -= EffectFinishedCallback;
+    }
+
     void Start()
     {
         _ActiveStage(CurrentStage);

@@ -48,6 +48,12 @@ public class VideoManager : MonoBehaviour
         cn.sharerec.ShareREC.OnRecorderStoppedHandler += ShareREC_OnStopRec;
     }
 
+    void OnDestroy()
+    {
+        cn.sharerec.ShareREC.OnRecorderStartedHandler -= ShareREC_OnStartREC;
+        cn.sharerec.ShareREC.OnRecorderStoppedHandler -= ShareREC_OnStopRec;
+    }
+
     // Update is called once per frame
     void Update()
     {
@@ -55,7 +61,7 @@ public class VideoManager : MonoBehaviour
 
     /// <summary>
     /// While recording, a tap stops it. Otherwise m_NotTriggered blocks another countdown until
-    /// recording actually starts. If start is refused, it is never reset.
+    /// recording actually starts or the recorder refuses to start.
     /// </summary>
     public void OnTriggered()
     {
@@ -81,7 +87,10 @@ public class VideoManager : MonoBehaviour
                 return;
 
             if (!cn.sharerec.ShareREC.CanStart())
+            {
+                m_NotTriggered = true;
                 return;
+            }
 
             if (!ButtonAudioSource.isPlaying)
                 ButtonAudioSource.Play();
@@ -119,10 +128,11 @@ public class VideoManager : MonoBehaviour
         {
             long[] videoidArray = cn.sharerec.ShareRECImpl.ListLocalVideos();
             // Assumes the newest video is last in the list; an empty list throws and is caught
-            // below, leaving the gallery untouched.
+            // below, leaving the gallery untouched and no saved toast shown.
             string filePath = cn.sharerec.ShareRECImpl.GetLocalVideoPath(videoidArray[videoidArray.Length - 1]);
             refreshAndroidGalleryRename(filePath);
             cn.sharerec.ShareREC.ClearCache();
+            GarviNiaColorGesture.Instance.MakeAndroidToast("Video saved to " + GarviNiaColorGesture.Instance.GetVideoSavedDirectory(), true);
         }
         catch (System.Exception e)
         {
@@ -132,8 +142,6 @@ public class VideoManager : MonoBehaviour
         // Cleared even if saving failed, so the UI and Android flag never stay stuck in recording.
         m_InVideoRecording = false;
         m_UnityAndroidBridge.Call("SetRecordingFlag", new object[] { m_InVideoRecording });
-
-        GarviNiaColorGesture.Instance.MakeAndroidToast("Video saved to " + GarviNiaColorGesture.Instance.GetVideoSavedDirectory(), true);
     }
 
     private void refreshAndroidGalleryRename(string fileSavedLocation)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -96,6 +97,42 @@ public class EffectTests
     }
 
     [Fact]
+    public void Job15_any_triggered_interaction_of_several_shows_the_object()
+    {
+        Scene s = Harness.Launch("ARCameraApp", beforeLoad: scene => scene.Gesture<AikitController>().AllInteractions.Add(
+            new GestureObject.SingleInteraction { Gesture = DetectedGesture.GestureTitle.yeah, ConfidenceThreshold = 0.5f }));
+        Run(s, "gesture 0 palm 0.9 540 960", "wait 0.5");
+        Assert.True(s.Gesture<AikitController>().GestureGameObject[0].activeSelf);
+    }
+
+    [Fact]
+    public void Job15_without_objects_to_control_it_takes_its_first_child_or_disables_itself()
+    {
+        AikitController bare = null;
+        Scene s = Harness.Launch("ARCameraApp", beforeLoad: scene =>
+        {
+            scene.Gesture<AikitController>().GestureGameObject = new List<GameObject>();
+            bare = new GameObject("Bare").AddComponent<AikitController>();
+            bare.AllInteractions = new List<GestureObject.SingleInteraction>();
+        });
+        Assert.False(bare.enabled);
+        Run(s, "gesture 0 palm 0.9 540 960", "wait 0.5");
+        Assert.Equal("Aikit", Assert.Single(s.Gesture<AikitController>().GestureGameObject).name);
+        Assert.True(s.Gesture<AikitController>().GestureGameObject[0].activeSelf);
+    }
+
+    [Fact]
+    public void Job15_a_destroyed_gesture_object_is_left_out_of_the_camera_flip()
+    {
+        Scene s = Launch("MiteZoPlusDemo");
+        LoveBirdController bird = s.Gesture<LoveBirdController>();
+        Object.Destroy(bird.gameObject);
+        int lost = bird.DetectionFilterList[0].LostDetectionCounter;
+        s.Execute("click switch");
+        Assert.Equal(lost, bird.DetectionFilterList[0].LostDetectionCounter);
+    }
+
+    [Fact]
     public void Job15_camera_flip_hides_objects_resets_counters_and_cools_down_1s()
     {
         Scene s = Launch("MiteZoPlusDemo");
@@ -111,12 +148,14 @@ public class EffectTests
     }
 
     [Theory]
-    [InlineData(170, 710, 1.3f)]
-    [InlineData(390, 490, 0.45f)]
-    [InlineData(0, 880, 2f)]
-    public void Job16_two_palms_move_it_between_them_and_scale_it_to_0_4x_their_distance_clamped(int left, int right, float scale)
+    [InlineData(170, 710, 1.3f, true)]
+    [InlineData(390, 490, 0.45f, true)]
+    [InlineData(0, 880, 2f, true)]
+    [InlineData(170, 710, 1.3f, false)]
+    public void Job16_two_palms_move_it_between_them_and_scale_it_to_0_4x_their_distance_clamped(int left, int right, float scale, bool hideIfNotTriggered)
     {
         Scene s = Launch("ARCameraApp", "ScaledObject");
+        s.Gesture<ScaledObject>().HideIfNotTriggered = hideIfNotTriggered;
         Transform t = s.Gesture<ScaledObject>().GestureGameObject[0].transform;
         Run(s, Invariant($"gesture 0 palm 0.9 {left} 1400"), Invariant($"gesture 1 palm 0.9 {right} 1400"), "wait 2");
         Assert.Equal(-0.6f, t.position.x, 2);
@@ -133,6 +172,16 @@ public class EffectTests
         Assert.True(obj.activeSelf);
         Assert.Equal(-1.62f, obj.transform.position.x, 2);
         Assert.Equal(2.65f, obj.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void Job16_one_palm_beside_the_two_hand_palm_is_mirrored_across_it_for_the_scale()
+    {
+        Scene s = Launch("ARCameraApp", "ScaledObject");
+        Run(s, "gesture 0 two_hand_palm 0.9 440 1400", "gesture 1 palm 0.9 170 1400", "wait 2");
+        Transform t = s.Gesture<ScaledObject>().GestureGameObject[0].transform;
+        Assert.Equal(-0.6f, t.position.x, 2);
+        Assert.Equal(1.3f, t.localScale.x, 2);
     }
 
     [Fact]
@@ -220,15 +269,16 @@ public class EffectTests
     }
 
     [Theory]
-    [InlineData(207.846f, 415f, 2.5f)]
-    [InlineData(41.569f, 30f, 1f)]
-    [InlineData(415.692f, 800f, 4f)]
-    public void Job21_Sparks_centre_between_two_hands_with_rate_and_speed_from_their_distance_clamped(float half, float rate, float speed)
+    [InlineData(207.846f, 415f, 2.5f, true)]
+    [InlineData(41.569f, 30f, 1f, true)]
+    [InlineData(415.692f, 800f, 4f, true)]
+    [InlineData(207.846f, 415f, 2.5f, false)]
+    public void Job21_Sparks_centre_between_two_hands_with_rate_and_speed_from_their_distance_clamped(float half, float rate, float speed, bool rightHand)
     {
         Scene s = Launch("MiteZoPlusDemo", "NewYear");
         SparksParticleController sparks = s.Gesture<SparksParticleController>();
         Run(s, "gesture 0 two_hand_beg 0.9 540 1400", Invariant($"gesture 1 beg 0.9 {540 - half} 1400"),
-            Invariant($"gesture 2 beg 0.9 {540 + half} 1400"), "wait 1");
+            rightHand ? Invariant($"gesture 2 beg 0.9 {540 + half} 1400") : "lose 2", "wait 1");
         Assert.Equal(2.65f, sparks.GestureGameObject[0].transform.position.y, 2);
         Assert.All(new[] { sparks.SparksA, sparks.SparksB, sparks.SparksC }, ps =>
         {

@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Runtime.InteropServices;
 using com.garvinia.unityandroidbridge;
 using UnityEngine;
@@ -75,11 +76,12 @@ public class InputTests
     }
 
     [Theory]
-    [InlineData(false, 0)]
-    [InlineData(true, 0x5A)]
-    public void Job06_frame_handed_over_only_when_none_is_in_process(bool inProcess, byte expected)
+    [InlineData(false, 0, 0)]
+    [InlineData(true, 0x5A, 0)]
+    [InlineData(false, 0, 1920)]
+    public void Job06_frame_handed_over_only_when_none_is_in_process_and_cut_to_the_buffer(bool inProcess, byte expected, int frameWidth)
     {
-        Scene scene = Harness.Launch("ARCameraApp", android: true);
+        Scene scene = Harness.Launch("ARCameraApp", android: true, beforeLoad: s => Player.CameraFrameWidth = frameWidth);
         ColorGesture.Current.ImageInProcess = inProcess;
         Marshal.WriteByte(scene.CameraImage.ImagePtr, 0x5A);
         scene.Execute("wait 0.04");
@@ -190,6 +192,16 @@ public class InputTests
         Assert.Equal(59, BufferRendering.Instance.FrameList.Count);
         Assert.Equal(Time.time - 58 / 30f, oldest.TimeStamp, 3);
         Assert.Same(oldest.RenderingTexture, scene.CameraImage.GetComponent<Renderer>().material.mainTexture);
+    }
+
+    [Fact]
+    public void Job09_after_a_camera_flip_the_buffer_copies_the_new_camera()
+    {
+        Scene scene = Harness.Launch("ARCameraApp", android: true, buffer: true);
+        scene.Execute("click switch");
+        scene.Execute("wait 1.5");
+        Texture2D copied = (Texture2D)typeof(BufferRendering).GetField("m_Texture2D", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(scene.Buffer);
+        Assert.Equal(CameraImage.WebCamTexture.GetNativeTexturePtr(), typeof(Texture2D).GetField("m_External", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(copied));
     }
 
     [Fact]

@@ -37,6 +37,17 @@ public class MediaTests
         Assert.Equal(digit == null, VideoManager.InVideoRecording);
     }
 
+    [Fact]
+    public void Countdown_without_its_image_still_starts_the_recording()
+    {
+        Scene scene = Harness.Launch("ARCameraApp", android: true, beforeLoad: s => typeof(CountingDownManager)
+            .GetField("m_ImageCountingDownNumber", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(s.CountingDown, null));
+        scene.Execute("wait 0.1");
+        scene.Execute("click capture");
+        scene.Execute("wait 3.1");
+        Assert.True(VideoManager.InVideoRecording);
+    }
+
     [Theory]
     [InlineData(false, "../")]
     [InlineData(true, "/storage/emulated/0/DCIM/")]
@@ -67,6 +78,26 @@ public class MediaTests
         {
             foreach (string f in files) File.Delete(f);
         }
+    }
+
+    [Fact]
+    public void Photo_that_cannot_be_written_frees_the_camera_and_the_next_capture_counts_down()
+    {
+        Scene scene = Launch(false, ButtonMediaController.FunctionMode.Photo);
+        string folder = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = "/proc/self";
+        try
+        {
+            Assert.ThrowsAny<Exception>(() => PhotoManager.Instance.TriggerStartingTakePhoto());
+        }
+        finally
+        {
+            Environment.CurrentDirectory = folder;
+        }
+        Assert.Null(Camera.main.targetTexture);
+        Assert.Null(RenderTexture.active);
+        scene.Execute("click capture");
+        Assert.True(scene.CountingDownImage.enabled);
     }
 
     [Fact]

@@ -225,13 +225,15 @@ namespace UnityEngine
         public WebCamDevice(string name, bool isFrontFacing) { this.name = name; this.isFrontFacing = isFrontFacing; }
     }
 
-    /// <summary>The camera device: frames of the requested size while playing.</summary>
+    /// <summary>The camera device: frames of the requested size (or the host's) while playing.</summary>
     public class WebCamTexture : Texture
     {
         public string deviceName;
         public bool isPlaying { get; private set; }
 
-        public WebCamTexture(int requestedWidth, int requestedHeight) : base(requestedWidth, requestedHeight) { }
+        public WebCamTexture(int requestedWidth, int requestedHeight)
+            : base(Player.CameraFrameWidth > 0 ? Player.CameraFrameWidth : requestedWidth,
+                   Player.CameraFrameHeight > 0 ? Player.CameraFrameHeight : requestedHeight) { }
 
         public static WebCamDevice[] devices { get { return Player.CameraDevices; } }
         public bool didUpdateThisFrame { get { return isPlaying; } }
