@@ -33,8 +33,8 @@ namespace UnityEngine
         public static int ScreenWidth = 1080, ScreenHeight = 1920;
         public static int ProcessorFrequency = 2800;
         public static WebCamDevice[] CameraDevices = { new WebCamDevice("Back Camera", false) };
-        /// <summary>The size of the frames a camera device delivers; 0: the size asked for.</summary>
-        public static int CameraFrameWidth, CameraFrameHeight;
+        /// <summary>The width of the frames a camera device delivers; 0: the width asked for.</summary>
+        public static int CameraFrameWidth;
         public static bool QuitRequested;
 
         /// <summary>Ends every object (OnDisable, OnDestroy) and puts the player back as at launch.</summary>
@@ -55,7 +55,7 @@ namespace UnityEngine
             ScreenHeight = 1920;
             ProcessorFrequency = 2800;
             CameraDevices = new[] { new WebCamDevice("Back Camera", false) };
-            CameraFrameWidth = CameraFrameHeight = 0;
+            CameraFrameWidth = 0;
             QuitRequested = false;
             Application.targetFrameRate = -1;
             Camera.s_Cameras.Clear();

@@ -225,15 +225,14 @@ namespace UnityEngine
         public WebCamDevice(string name, bool isFrontFacing) { this.name = name; this.isFrontFacing = isFrontFacing; }
     }
 
-    /// <summary>The camera device: frames of the requested size (or the host's) while playing.</summary>
+    /// <summary>The camera device: frames of the requested size (or the host's width) while playing.</summary>
     public class WebCamTexture : Texture
     {
         public string deviceName;
         public bool isPlaying { get; private set; }
 
         public WebCamTexture(int requestedWidth, int requestedHeight)
-            : base(Player.CameraFrameWidth > 0 ? Player.CameraFrameWidth : requestedWidth,
-                   Player.CameraFrameHeight > 0 ? Player.CameraFrameHeight : requestedHeight) { }
+            : base(Player.CameraFrameWidth > 0 ? Player.CameraFrameWidth : requestedWidth, requestedHeight) { }
 
         public static WebCamDevice[] devices { get { return Player.CameraDevices; } }
         public bool didUpdateThisFrame { get { return isPlaying; } }
