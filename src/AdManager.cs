@@ -9,7 +9,7 @@ using PELTARO;
 public class AdManager : SingletonMonoBehaviourClass<AdManager> {
 
 	BannerView m_bannerView;
-	float m_timeEscape = 0;
+	float m_timeElapsed = 0;
 	float m_showTime = 10;
 	float m_hideTime = 20;
 
@@ -43,15 +43,15 @@ public class AdManager : SingletonMonoBehaviourClass<AdManager> {
 			return;
 		}
 		string adUnitId = "ca-app-pub-XXXXXXXXXXXXXXXX/XXXXXXXXXX";
-		AdSize m_adSize;
+		AdSize adSize;
 		// A zero size means none was given, so SmartBanner is used.
 		if ( size == new Vector2() ) {
-			m_adSize = AdSize.SmartBanner;
+			adSize = AdSize.SmartBanner;
 		} else {
-			m_adSize = new AdSize ( (int)size.x, (int)size.y);
+			adSize = new AdSize ( (int)size.x, (int)size.y);
 		}
-		Debug.Log ("Banner size:"+m_adSize.Width+ ","+m_adSize.Height);
-		m_bannerView = new BannerView(adUnitId, m_adSize, (int)pos.x, (int)pos.y);
+		Debug.Log ("Banner size:"+adSize.Width+ ","+adSize.Height);
+		m_bannerView = new BannerView(adUnitId, adSize, (int)pos.x, (int)pos.y);
 		m_bannerView.OnAdClosed += _onAdClosed;
 	}
 
@@ -60,7 +60,7 @@ public class AdManager : SingletonMonoBehaviourClass<AdManager> {
 	/// </summary>
 	void _onAdClosed(object sender, EventArgs args){
 		m_isShowingBanner = false;
-		m_timeEscape = 0;
+		m_timeElapsed = 0;
 		ShowBanner(m_isShowingBanner);
 	}
 
@@ -100,18 +100,18 @@ public class AdManager : SingletonMonoBehaviourClass<AdManager> {
 	/// resets the clock.
 	/// </summary>
 	void Update () {
-		m_timeEscape += Time.deltaTime;
+		m_timeElapsed += Time.deltaTime;
 		if (m_isShowingBanner) {
-			if (m_timeEscape > m_hideTime) {
+			if (m_timeElapsed > m_hideTime) {
 				m_isShowingBanner = false;
 				ShowBanner(m_isShowingBanner);
-				m_timeEscape = 0;
+				m_timeElapsed = 0;
 			}
 		} else {
-			if (m_timeEscape > m_showTime) {
+			if (m_timeElapsed > m_showTime) {
 				m_isShowingBanner = true;
 				ShowBanner(m_isShowingBanner);
-				m_timeEscape = 0;
+				m_timeElapsed = 0;
 			}
 		} 
 	}

@@ -384,16 +384,16 @@ public abstract class GestureObject : MonoBehaviour
 					{
 						// Counts the hands showing the paired gesture; two or more of the three
 						// slots are needed.
-						int i_Counter = 0;
+						int pairedHandCount = 0;
 						for (int j = 0; j < 3; j++)
 						{
 							if (GarviNiaColorGesture.GestureList[j].Exists && GarviNiaColorGesture.GestureList[j].Title == AllInteractions[i].SingleGestureForDualHands &&
 								GarviNiaColorGesture.GestureList[j].Confidence > AllInteractions[i].ConfidenceThreshold)
 							{
-								i_Counter++;
+								pairedHandCount++;
 							}
 						}
-						if (i_Counter >= 2)
+						if (pairedHandCount >= 2)
 						{
 							TriggerInteraction(AllInteractions[i], AllInteractions[i].hand);
 						}
@@ -492,7 +492,7 @@ public abstract class GestureObject : MonoBehaviour
 		}
 		Vector3 pos1 = Vector3.zero, pos2 = Vector3.zero, pos3 = Vector3.zero;
 		// pos inscreen is in 0-1 range, has nothing to do with image resolution
-		int i_UsedHand = 0;
+		int usedHand = 0;
 		for (int i = 0; i < 3; i++)
 		{
 			// A slot without a hand keeps its last title and position, so it is skipped.
@@ -513,10 +513,10 @@ public abstract class GestureObject : MonoBehaviour
 										GarviNiaColorGesture.GestureList[i].PosInScreen.y,
 									GarviNiaColorGesture.CameraImagePositionZ);
 					pos2 = Camera.main.ScreenToWorldPoint(pos2);
-					i_UsedHand = i;
+					usedHand = i;
 				}
 				else if (pos3 == Vector3.zero && 
-					GarviNiaColorGesture.IsHandValid(GarviNiaColorGesture.GestureList[i_UsedHand].PosInScreen,
+					GarviNiaColorGesture.IsHandValid(GarviNiaColorGesture.GestureList[usedHand].PosInScreen,
 													GarviNiaColorGesture.GestureList[i].PosInScreen))
 				{
 					pos3 = new Vector3(GarviNiaColorGesture.GestureList[i].PosInScreen.x, GarviNiaColorGesture.GestureList[i].PosInScreen.y,

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Hands the first-hand position to a child HeartParticleObj instead of moving the object.
 /// </summary>
 public class HeartParticleController : GestureObject {
-	private HeartParticleObj hpo = null;
+	private HeartParticleObj m_HeartParticleObj = null;
 	public HeartParticleController()
 	{
 		
@@ -40,14 +40,14 @@ public class HeartParticleController : GestureObject {
 	
 	public override void Interaction_Move(SingleInteraction singleInteraction, Hand hand)
 	{
-		if (hpo == null)
+		if (m_HeartParticleObj == null)
 		{
 			// Searches again on every call until a child is found.
-			hpo = gameObject.GetComponentInChildren<HeartParticleObj>();
+			m_HeartParticleObj = gameObject.GetComponentInChildren<HeartParticleObj>();
 		}
-		if (hpo != null && hpo.isActiveAndEnabled)
+		if (m_HeartParticleObj != null && m_HeartParticleObj.isActiveAndEnabled)
 		{
-			hpo.UpdateGesture(true, GarviNiaColorGesture.FirstGesture.PosInScreen, GarviNiaColorGesture.FirstGesture.Size);
+			m_HeartParticleObj.UpdateGesture(true, GarviNiaColorGesture.FirstGesture.PosInScreen, GarviNiaColorGesture.FirstGesture.Size);
 		}
 	}
 

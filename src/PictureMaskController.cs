@@ -8,14 +8,14 @@ using UnityEngine;
 /// </summary>
 public class PictureMaskController : GestureObject
 {
-    private enum m_StateEnum
+    private enum StateEnum
     {
         NotBegan = 0,
         InMoving,
         Done
     }
 
-    private m_StateEnum m_State = m_StateEnum.NotBegan;
+    private StateEnum m_State = StateEnum.NotBegan;
 
     private Vector3 m_LeftHandPos;
     private Vector3 m_RightHandPos;
@@ -25,7 +25,7 @@ public class PictureMaskController : GestureObject
     private Vector3 MaskLeftInitialPos;
     private Vector3 MaskRightInitialPos;
     private float m_MaskValue = 2.35f;
-    Vector3 m_Directon;
+    Vector3 m_Direction;
     Vector3 m_DirectionRight = new Vector3(1, 0, 0);
 
     // Use this for initialization
@@ -61,7 +61,7 @@ public class PictureMaskController : GestureObject
         {
             switch (m_State)
             {
-                case m_StateEnum.NotBegan:
+                case StateEnum.NotBegan:
                     {
                         // Starting needs the hands under 100 screen pixels apart. The start
                         // positions come from m_LeftHandPos and m_RightHandPos, which
@@ -70,11 +70,11 @@ public class PictureMaskController : GestureObject
                         {
                             m_LeftHandStart = m_LeftHandPos;
                             m_RightHandStart = m_RightHandPos;
-                            m_State = m_StateEnum.InMoving;
+                            m_State = StateEnum.InMoving;
                         }
                         break;
                     }
-                case m_StateEnum.InMoving:
+                case StateEnum.InMoving:
                     {
                         // Each half moves only outward, by 1.5 times the hand's travel from its
                         // start. The lerp factor grows with the remaining gap, for example a gap
@@ -96,12 +96,12 @@ public class PictureMaskController : GestureObject
                         GestureGameObject[0].transform.position = (m_LeftHandPos + m_RightHandPos) / 2.0f;
 
                         //Logic about rotation
-                        m_Directon = m_RightHandPos - m_LeftHandPos;
-                        m_Directon.Normalize();
-                        float angle = Vector3.Angle(m_DirectionRight, m_Directon);
+                        m_Direction = m_RightHandPos - m_LeftHandPos;
+                        m_Direction.Normalize();
+                        float angle = Vector3.Angle(m_DirectionRight, m_Direction);
                         // Vector3.Angle has no sign, so the sign comes from whether the right hand
                         // is above the left.
-                        if (m_Directon.y > m_DirectionRight.y)
+                        if (m_Direction.y > m_DirectionRight.y)
                         {
                             transform.localRotation = Quaternion.Euler(0, 0, angle);
                         }
@@ -115,7 +115,7 @@ public class PictureMaskController : GestureObject
                         {
                             if (GestureGameObject[2].transform.localPosition.x > 3.5f)
                             {
-                                m_State = m_StateEnum.Done;
+                                m_State = StateEnum.Done;
                                 coolDownTimer = Time.time;
                             }
                         }
@@ -124,14 +124,14 @@ public class PictureMaskController : GestureObject
             }
         }
         // Runs every frame, even without hands, so the reset happens even after the hands leave.
-        if (m_State == m_StateEnum.Done)
+        if (m_State == StateEnum.Done)
         {
             // rest for 5 second
             if ((Time.time - coolDownTimer) > 5.0f)
             {
                 GestureGameObject[1].transform.localPosition = MaskLeftInitialPos;
                 GestureGameObject[2].transform.localPosition = MaskRightInitialPos;
-                m_State = m_StateEnum.NotBegan;
+                m_State = StateEnum.NotBegan;
             }
         }
     }

@@ -101,42 +101,42 @@ public class SparksParticleController : GestureObject
             float distance = Vector3.Distance(handPos1, handPos2);
             if (m_LastValidDistance != 0.0f)
             {
-                float scaleMin = 30.0f;
-                float scaleMax = 800.0f;
+                float rateMin = 30.0f;
+                float rateMax = 800.0f;
 
                 // Linear map from distance 1 to 4 onto 30 to 800, then clamped, for example
                 // distance 2.5 gives 415.
-                float P1 = (distance - 1.0f) / 3.0f * (scaleMax - scaleMin) + scaleMin;
-                if (P1 < scaleMin)
-                    P1 = scaleMin;
-                else if (P1 > scaleMax)
-                    P1 = scaleMax;
+                float emissionRate = (distance - 1.0f) / 3.0f * (rateMax - rateMin) + rateMin;
+                if (emissionRate < rateMin)
+                    emissionRate = rateMin;
+                else if (emissionRate > rateMax)
+                    emissionRate = rateMax;
 
-                float ms1 = 1.0f;
-                float ms2 = 4.0f;
+                float speedMin = 1.0f;
+                float speedMax = 4.0f;
 
                 // Same 1 to 4 distance range mapped onto speeds 1 to 4, for example distance 2.5
                 // gives 2.5.
-                float Start_Speed = (distance - 1.0f) / 3.0f * (ms2 - ms1) + ms1;
-                if (Start_Speed < ms1)
-                    Start_Speed = ms1;
-                else if (Start_Speed > ms2)
-                    Start_Speed = ms2;
+                float startSpeed = (distance - 1.0f) / 3.0f * (speedMax - speedMin) + speedMin;
+                if (startSpeed < speedMin)
+                    startSpeed = speedMin;
+                else if (startSpeed > speedMax)
+                    startSpeed = speedMax;
 
                 var emissionA = SparksA.emission;
                 var mainA = SparksA.main;
-                emissionA.rateOverTime = P1;
-                mainA.startSpeed = Start_Speed;
+                emissionA.rateOverTime = emissionRate;
+                mainA.startSpeed = startSpeed;
 
                 var emissionB = SparksB.emission;
                 var mainB = SparksB.main;
-                emissionB.rateOverTime = P1;
-                mainB.startSpeed = Start_Speed;
+                emissionB.rateOverTime = emissionRate;
+                mainB.startSpeed = startSpeed;
 
                 var emissionC = SparksC.emission;
                 var mainC = SparksC.main;
-                emissionC.rateOverTime = P1;
-                mainC.startSpeed = Start_Speed;
+                emissionC.rateOverTime = emissionRate;
+                mainC.startSpeed = startSpeed;
             }
 
             m_LastValidDistance = distance;
