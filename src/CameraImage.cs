@@ -54,11 +54,11 @@ public class CameraImage : MonoBehaviour {
         Vector3 min = rend.bounds.min;
         Vector3 max = rend.bounds.max;
 
-        Vector3 _min = Camera.main.WorldToScreenPoint(min);
-        Vector3 _max = Camera.main.WorldToScreenPoint(max);
+        Vector3 screenMin = Camera.main.WorldToScreenPoint(min);
+        Vector3 screenMax = Camera.main.WorldToScreenPoint(max);
 
         // Scale by the x-axis to fit the screen width
-        float sizeX = (_max.x - _min.x);
+        float sizeX = (screenMax.x - screenMin.x);
         float scaleX = Screen.width / sizeX ;
 
         transform.localScale = new Vector3 (transform.localScale.x * scaleX, transform.localScale.y, 
@@ -196,15 +196,13 @@ public class CameraImage : MonoBehaviour {
         if (colors == null || colors.Length == 0)
             return null;
 
-        int lengthOfColor32 = colors.Length;
-
         mHandle = new GCHandle();
         try {
             // Pinning stops the garbage collector from moving the array while its raw r,g,b,a
             // bytes are copied.
             mHandle = GCHandle.Alloc(colors, GCHandleType.Pinned);
             mHandlePtr = mHandle.AddrOfPinnedObject();
-            Marshal.Copy(mHandlePtr, m_ImageBytes, 0, Math.Min(lengthOfColor32 * 4, m_ImageBytes.Length));
+            Marshal.Copy(mHandlePtr, m_ImageBytes, 0, Math.Min(colors.Length * 4, m_ImageBytes.Length));
         }
         finally {
             // Frees only a handle that was actually allocated, so a failed Alloc does not throw

@@ -174,7 +174,7 @@ public class GarviNiaColorGesture : MonoBehaviour {
     }
 
     public void SaveBitmap(){
-        StartCoroutine ("_SaveWecCamTexture");
+        StartCoroutine ("_SaveWebCamTexture");
     }
 
     public void SetUseFrontCamera(bool useFrontCamera) {
@@ -283,17 +283,17 @@ public class GarviNiaColorGesture : MonoBehaviour {
         // mirroring the image vertically.
         if (CameraImage.Instance.UseFrontCamera) {
             resultPos.x = (Screen.width - (Screen.width * (resultPos.x / maxHeight)));
-            // base2 is the height the algorithm image takes when scaled to the screen width. Half
-            // the leftover height centers it, and that offset goes negative when the image is
-            // taller than the screen. Example: a 1280x720 image on a 1080x1920 screen gives base2
-            // = 1920. The back-camera point {640, 360} maps to x = 1080 - 1080*(360/720) = 540 and
+            // scaledHeight is the height the algorithm image takes when scaled to the screen width.
+            // Half the leftover height centers it, and that offset goes negative when the image is
+            // taller than the screen. Example: a 1280x720 image on a 1080x1920 screen gives
+            // scaledHeight = 1920. The back-camera point {640, 360} maps to x = 1080 - 1080*(360/720) = 540 and
             // y = 1920*(640/1280) + 0 = 960, the screen center.
-            float base2 = Screen.width * (maxWidth / maxHeight);
-            resultPos.y = (base2 - (base2 * (resultPos.y / maxWidth))) + ((Screen.height - base2) / 2.0f);
+            float scaledHeight = Screen.width * (maxWidth / maxHeight);
+            resultPos.y = (scaledHeight - (scaledHeight * (resultPos.y / maxWidth))) + ((Screen.height - scaledHeight) / 2.0f);
         } else {
             resultPos.x = (Screen.width - (Screen.width * (resultPos.x / maxHeight)));
-            float base2 = Screen.width * (maxWidth / maxHeight);
-            resultPos.y = (base2 * (resultPos.y / maxWidth)) + ((Screen.height - base2) / 2.0f);
+            float scaledHeight = Screen.width * (maxWidth / maxHeight);
+            resultPos.y = (scaledHeight * (resultPos.y / maxWidth)) + ((Screen.height - scaledHeight) / 2.0f);
         }
 
         return resultPos;
@@ -303,7 +303,7 @@ public class GarviNiaColorGesture : MonoBehaviour {
     /// Waits for a fresh webcam frame and then the end of that frame, so the texture is current
     /// when the native side saves it.
     /// </summary>
-    private IEnumerator _SaveWecCamTexture(){
+    private IEnumerator _SaveWebCamTexture(){
         while (!CameraImage.WebCamTexture.didUpdateThisFrame) {
             yield return new WaitForEndOfFrame ();
         }
@@ -327,7 +327,7 @@ public class GarviNiaColorGesture : MonoBehaviour {
         Texture2D texture = new Texture2D (width, height, TextureFormat.ARGB32, false);
 
         int ptr = m_ColorGesture.Call<int> ("loadImageReturnTexturePtr", "/Captures/pig.jpg", width, height);
-        Debug.Log (("texture pointer? " + ptr));
+        Debug.Log ("texture pointer? " + ptr);
 
         Texture2D tex = Texture2D.CreateExternalTexture (width, height, TextureFormat.ARGB32, false, false, (IntPtr)ptr);
 
@@ -338,8 +338,7 @@ public class GarviNiaColorGesture : MonoBehaviour {
 
     public int[] GetDesiredResolution() {      
         if (Application.platform == RuntimePlatform.Android) {
-            int[] returnVal = m_ColorGesture.Call<int[]> ("GetDesiredResolution");
-            return returnVal;
+            return m_ColorGesture.Call<int[]> ("GetDesiredResolution");
         }
 
         // Off Android the default 1280x720 is returned.

@@ -37,14 +37,10 @@ public class HeartParticleObj : MonoBehaviour
 	{
 		while (loop)
 		{
-			ParticleSystem ps = group_ps[0];
-			ps.Emit(Random.Range(0, 2));
-			ParticleSystem ps2 = group_ps[1];
-			ps2.Emit(Random.Range(0, 2));
-			ParticleSystem ps3 = group_ps[2];
-			ps3.Emit(Random.Range(0, 2));
-			ParticleSystem ps4 = group_ps[3];
-			ps4.Emit(Random.Range(0, 2));
+			group_ps[0].Emit(Random.Range(0, 2));
+			group_ps[1].Emit(Random.Range(0, 2));
+			group_ps[2].Emit(Random.Range(0, 2));
+			group_ps[3].Emit(Random.Range(0, 2));
 
 			//Audio
 			foreach (ParticleSystem particle in group_ps)

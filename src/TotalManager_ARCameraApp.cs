@@ -70,7 +70,7 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
     private float m_TimeThreshold = 1f;
     private bool                               m_GestureJustTriggered         = false;
 
-    //-- weclome para ----------------------------------------------------------
+    //-- welcome para ----------------------------------------------------------
     [SerializeField] GameObject     m_WelcomeMessageObject;
 
     //-- instruction transform para ---------------------------------------------
@@ -89,9 +89,8 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
     private void HideCurrentInstructionImmediately() {
         m_CurrentInstruction = m_EnabledStageList[m_CurrentStageIndex].Instructions;
         if (m_CurrentInstruction != null) {
-            Image backGroundImage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
             RectTransform backGroundImageRect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
-            CanvasGroup discanvasgroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
+            CanvasGroup backGroundCanvasGroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
             
             // The name carries the expanded size: a bare "a_b" name is first rewritten with the
             // current rect size, so later calls read the full size even while the panel is shrunk.
@@ -110,8 +109,8 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
             }
 
             m_CurrentInstruction.sizeDelta = new Vector2(InstructionShrinkWidth, InstructionShrinkHeight);
-            if (discanvasgroup != null) {
-                discanvasgroup.alpha = 0;
+            if (backGroundCanvasGroup != null) {
+                backGroundCanvasGroup.alpha = 0;
             }
             if (backGroundImageRect != null) {
                 // Scales the background so it matches the shrunk panel; e.g. shrink width 100 over
@@ -144,9 +143,8 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
             if (tokens.Length == 2) {   //-- if not named
                 m_CurrentInstruction.gameObject.name = string.Format("{0}_{1}_{2}_{3}", tokens[0], tokens[1], m_CurrentInstruction.rect.width, m_CurrentInstruction.rect.height);
             }
-            Image backGroundImage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
-            CanvasGroup discanvasgroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
-            RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
+            CanvasGroup backGroundCanvasGroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
+            RectTransform backGroundImageRect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
             // Computed from the current full rect before shrinking starts, so the background ends
             // at the shrunk size relative to full size.
             float xScale = InstructionShrinkWidth / m_CurrentInstruction.rect.width;
@@ -161,15 +159,15 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
                     if (callback != null) callback();
                 }).
                 Play();
-            if (discanvasgroup != null) {
-                DOTween.To(() => discanvasgroup.alpha,
-                    x => discanvasgroup.alpha = x, 0, InstructionShrinkDuration)
+            if (backGroundCanvasGroup != null) {
+                DOTween.To(() => backGroundCanvasGroup.alpha,
+                    x => backGroundCanvasGroup.alpha = x, 0, InstructionShrinkDuration)
                     .SetEase(InstructionAlphaEaseType)
                     .Play();
             }
-            if (disrect != null) {
-                DOTween.To(() => disrect.localScale,    //-- backgroud of instruction
-                    x => disrect.localScale = x, new Vector3(xScale, yScale, 1), InstructionShrinkDuration)
+            if (backGroundImageRect != null) {
+                DOTween.To(() => backGroundImageRect.localScale,    //-- background of instruction
+                    x => backGroundImageRect.localScale = x, new Vector3(xScale, yScale, 1), InstructionShrinkDuration)
                     .SetEase(InstructionShrinkEaseType)
                     .Play();
             }
@@ -184,9 +182,9 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
     
     private void ShowInstruction(OnTransformComplete callback) {
         if (m_IsInstructionMoving) return;
-        Stage t = m_EnabledStageList[m_CurrentStageIndex];
-        if (t.Instructions != null) {
-            m_CurrentInstruction = t.Instructions;
+        Stage stage = m_EnabledStageList[m_CurrentStageIndex];
+        if (stage.Instructions != null) {
+            m_CurrentInstruction = stage.Instructions;
             var tokens = m_CurrentInstruction.gameObject.name.Split('_');  //-- name of gameobject follows format: xxx_x_{width}_{height}
             // Without a stored full size there is nothing to expand to, so the panel stays shrunk;
             // m_CurrentInstruction is still set, so the next click hides instead.
@@ -197,29 +195,28 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
             // the same number format.
             float width = float.Parse(tokens[2]), height = float.Parse(tokens[3]);
             m_IsInstructionMoving = true;
-            Image backGroundImage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
-            CanvasGroup discanvasgroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
-            RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
+            CanvasGroup backGroundCanvasGroup = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<CanvasGroup>();
+            RectTransform backGroundImageRect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
 
             // The alpha and scale tweens run as long as this size tween; only this tween clears the
             // moving flag.
-            DOTween.To(() => t.Instructions.sizeDelta,
-                x => t.Instructions.sizeDelta = x, new Vector2(width, height), InstructionExpandDuration)
+            DOTween.To(() => stage.Instructions.sizeDelta,
+                x => stage.Instructions.sizeDelta = x, new Vector2(width, height), InstructionExpandDuration)
                 .SetEase(InstructionExpandEaseType)
                 .OnComplete(() => {
                     m_IsInstructionMoving = false;
                     if (callback != null) callback();
                 })
                 .Play();
-            if (discanvasgroup != null) {
-                DOTween.To(() => discanvasgroup.alpha,
-                    x => discanvasgroup.alpha = x, 1, InstructionExpandDuration)   
+            if (backGroundCanvasGroup != null) {
+                DOTween.To(() => backGroundCanvasGroup.alpha,
+                    x => backGroundCanvasGroup.alpha = x, 1, InstructionExpandDuration)   
                     .SetEase(InstructionAlphaEaseType)
                     .Play();
             }
-            if (disrect != null) {
-                DOTween.To(() => disrect.localScale,    //-- backgroud of instruction
-                    x => disrect.localScale = x, new Vector3(1, 1, 1), InstructionExpandDuration)
+            if (backGroundImageRect != null) {
+                DOTween.To(() => backGroundImageRect.localScale,    //-- background of instruction
+                    x => backGroundImageRect.localScale = x, new Vector3(1, 1, 1), InstructionExpandDuration)
                     .SetEase(InstructionExpandEaseType)
                     .Play();
             }
@@ -425,9 +422,8 @@ public class TotalManager_ARCameraApp : MonoBehaviour {
         if (m_AverageDeltaTime != 0f) {
             // Low-pass average: each frame adds 10% of the new delta. A zero average means it has
             // not been seeded yet.
-            float tmpAvgDelta = m_AverageDeltaTime * 0.9f + Time.deltaTime * 0.1f;
-            m_AverageDeltaTime = tmpAvgDelta;
-            Debug.Log("fps: " + 1f/tmpAvgDelta);
+            m_AverageDeltaTime = m_AverageDeltaTime * 0.9f + Time.deltaTime * 0.1f;
+            Debug.Log("fps: " + 1f/m_AverageDeltaTime);
         }
         else {
             m_AverageDeltaTime = Time.deltaTime;

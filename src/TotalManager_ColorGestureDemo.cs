@@ -71,8 +71,8 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
         m_CurrentInstruction = m_EnabledStageList[m_CurrentStageIndex].Instructions;
 		if (m_CurrentInstruction != null)
 		{
-			Image disimage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
-			RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
+			Image backGroundImage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
+			RectTransform backGroundImageRect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
 
 			string objectName = m_CurrentInstruction.gameObject.name;
 			string[] parts = objectName.Split('_');
@@ -96,17 +96,17 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 				rHeight = float.Parse(parts[3]);
 			}
 			m_CurrentInstruction.sizeDelta = new Vector2(InstructionShrinkWidth, InstructionShrinkHeight);
-			if (disimage != null)
+			if (backGroundImage != null)
 			{
-				disimage.color = new Color(disimage.color.r, disimage.color.g, disimage.color.b, 0);
+				backGroundImage.color = new Color(backGroundImage.color.r, backGroundImage.color.g, backGroundImage.color.b, 0);
 			}
-			if (disrect != null)
+			if (backGroundImageRect != null)
 			{
 				// Scales the child so it keeps its look inside the shrunk parent; for example a
 				// 400x300 panel shrunk to 40x30 gives a child scale of 0.1 by 0.1.
 				float xScale = InstructionShrinkWidth / rWidth;
 				float yScale = InstructionShrinkHeight / rHeight;
-				disrect.localScale = new Vector3(xScale, yScale, 1f);
+				backGroundImageRect.localScale = new Vector3(xScale, yScale, 1f);
 			}
 			m_CurrentInstruction = null;
 			m_IsInstructionMoving = false;
@@ -134,8 +134,8 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 			{
 				m_CurrentInstruction.gameObject.name = string.Format("{0}_{1}_{2}_{3}", parts[0], parts[1], m_CurrentInstruction.rect.width, m_CurrentInstruction.rect.height);
 			}
-			Image disimage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
-			RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
+			Image backGroundImage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
+			RectTransform backGroundImageRect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
 
 			// Computed from the current size before the tween changes sizeDelta, so the scale
 			// matches the full-size rect.
@@ -151,15 +151,15 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 					if (callback != null) { callback(); }
 				})
 				.Play();
-			if (disimage != null)
+			if (backGroundImage != null)
 			{
-				DOTween.To(()=> disimage.color, x=> disimage.color = x, new Color(disimage.color.r, disimage.color.g, disimage.color.b, 0), InstructionShrinkDuration)
+				DOTween.To(()=> backGroundImage.color, x=> backGroundImage.color = x, new Color(backGroundImage.color.r, backGroundImage.color.g, backGroundImage.color.b, 0), InstructionShrinkDuration)
 					.SetEase(InstructionAlphaEaseType)
 					.Play();
 			}
-			if (disrect != null)
+			if (backGroundImageRect != null)
 			{
-				DOTween.To(() => disrect.localScale, x => disrect.localScale = x, new Vector3(xScale, yScale, 1f), InstructionShrinkDuration)
+				DOTween.To(() => backGroundImageRect.localScale, x => backGroundImageRect.localScale = x, new Vector3(xScale, yScale, 1f), InstructionShrinkDuration)
 					.SetEase(InstructionShrinkEaseType)
 					.Play();
 			}
@@ -191,8 +191,8 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 			float rWidth = float.Parse(parts[2]);
 			float rHeight = float.Parse(parts[3]);
 			m_IsInstructionMoving = true;
-			Image disimage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
-			RectTransform disrect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
+			Image backGroundImage = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<Image>();
+			RectTransform backGroundImageRect = m_CurrentInstruction.gameObject.transform.GetChild(0).GetComponent<RectTransform>();
 
 			DOTween.To(() => stage.Instructions.sizeDelta, x => stage.Instructions.sizeDelta = x, new Vector2(rWidth, rHeight), InstructionExpandDuration)
 				.SetEase(InstructionExpandEaseType)
@@ -201,16 +201,16 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 					if (callback != null) { callback(); }
 				})
 				.Play();
-			if (disimage != null)
+			if (backGroundImage != null)
 			{
-				DOTween.To(()=> disimage.color, x=> disimage.color = x, new Color(disimage.color.r, disimage.color.g, disimage.color.b, InstructionFinalAlpha), InstructionExpandDuration)
+				DOTween.To(()=> backGroundImage.color, x=> backGroundImage.color = x, new Color(backGroundImage.color.r, backGroundImage.color.g, backGroundImage.color.b, InstructionFinalAlpha), InstructionExpandDuration)
 					.SetEase(InstructionAlphaEaseType)
 					.Play();
 			}
-			if (disrect != null)
+			if (backGroundImageRect != null)
 			{
 				// Restores the child to scale 1 so it fills the expanded panel again.
-				DOTween.To(() => disrect.localScale, x => disrect.localScale = x, new Vector3(1f, 1f, 1f), InstructionExpandDuration)
+				DOTween.To(() => backGroundImageRect.localScale, x => backGroundImageRect.localScale = x, new Vector3(1f, 1f, 1f), InstructionExpandDuration)
 					.SetEase(InstructionExpandEaseType)
 					.Play();
 			}
@@ -416,9 +416,8 @@ public class TotalManager_ColorGestureDemo : MonoBehaviour
 		if(m_AverageDeltaTime != 0)
 		{
 			// Exponential moving average giving the newest frame a weight of 0.1.
-			float averageDeltaTime = m_AverageDeltaTime * 0.9f + Time.deltaTime * 0.1f;
-			m_AverageDeltaTime = averageDeltaTime;
-			Debug.Log("fps: " + (1f / averageDeltaTime));
+			m_AverageDeltaTime = m_AverageDeltaTime * 0.9f + Time.deltaTime * 0.1f;
+			Debug.Log("fps: " + (1f / m_AverageDeltaTime));
 		}
 		else
 		{

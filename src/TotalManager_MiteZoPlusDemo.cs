@@ -76,10 +76,10 @@ public class TotalManager_MiteZoPlusDemo : MonoBehaviour
 
     private void Awake()
     {
-        // A target of -1 with vSync off lets the platform pick its default frame rate; -1 sleep
-        // timeout keeps the screen from dimming during the demo.
+        // A target of -1 with vSync off lets the platform pick its default frame rate; NeverSleep
+        // keeps the screen from dimming during the demo.
         _LockFPS(-1);
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
         // Add callbacks
         GarviNiaColorGesture.OnGestureProcessed += GestureProcessedCallback;
@@ -130,8 +130,7 @@ public class TotalManager_MiteZoPlusDemo : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        bool exit = _DetectExit();
-        if (exit)
+        if (_DetectExit())
         {
             Application.Quit();
         }
