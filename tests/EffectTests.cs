@@ -21,7 +21,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_GestureObject_shows_follows_the_first_hand_and_hides_when_lost()
+    public void GestureObject_shows_follows_the_first_hand_and_hides_when_lost()
     {
         Scene s = Launch("MiteZoPlusDemo");
         GameObject bird = s.Gesture<LoveBirdController>().GestureGameObject[0];
@@ -38,7 +38,7 @@ public class EffectTests
     [InlineData(6, 0, true)]
     [InlineData(6, 5, true)]
     [InlineData(6, 6, false)]
-    public void Job15_shows_after_more_than_5_hits_and_hides_after_more_than_5_misses(int hits, int misses, bool shown)
+    public void GestureObject_shows_after_more_than_5_hits_and_hides_after_more_than_5_misses(int hits, int misses, bool shown)
     {
         Scene s = Launch("MiteZoPlusDemo");
         s.Execute("gesture 0 yeah 0.9 540 960");
@@ -51,7 +51,7 @@ public class EffectTests
     [Theory]
     [InlineData("0.5", false)]
     [InlineData("0.51", true)]
-    public void Job15_confidence_must_be_strictly_above_the_threshold(string confidence, bool shown)
+    public void GestureObject_confidence_must_be_strictly_above_the_threshold(string confidence, bool shown)
     {
         Scene s = Launch("MiteZoPlusDemo");
         Run(s, "gesture 0 yeah " + confidence + " 540 960", "wait 0.5");
@@ -62,7 +62,7 @@ public class EffectTests
     [InlineData(Hand.SecondHand, 3.25f, 0f)]
     [InlineData(Hand.DualHandsAverage, 0.81f, 0f)]
     [InlineData(Hand.DualHands, -1.62f, 3.25f)]
-    public void Job15_Move_follows_the_configured_hand(Hand hand, float first, float second)
+    public void GestureObject_Move_follows_the_configured_hand(Hand hand, float first, float second)
     {
         Scene s = Harness.Launch("ARCameraApp");
         AikitController aikit = s.Gesture<AikitController>();
@@ -74,7 +74,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_Stay_shows_without_following_the_hand()
+    public void GestureObject_Stay_shows_without_following_the_hand()
     {
         Scene s = Launch("MiteZoPlusDemo");
         GameObject roses = s.Gesture<FallingRosesController>().GestureGameObject[0];
@@ -84,7 +84,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_HideIfNotTriggered_off_shows_every_object_without_a_gesture()
+    public void GestureObject_HideIfNotTriggered_off_shows_every_object_without_a_gesture()
     {
         Scene s = Launch("ARCameraApp");
         AikitController aikit = s.Gesture<AikitController>();
@@ -97,7 +97,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_any_triggered_interaction_of_several_shows_the_object()
+    public void GestureObject_any_triggered_interaction_of_several_shows_the_object()
     {
         Scene s = Harness.Launch("ARCameraApp", beforeLoad: scene => scene.Gesture<AikitController>().AllInteractions.Add(
             new GestureObject.SingleInteraction { Gesture = DetectedGesture.GestureTitle.yeah, ConfidenceThreshold = 0.5f }));
@@ -106,7 +106,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_without_objects_to_control_it_takes_its_first_child_or_disables_itself()
+    public void GestureObject_without_objects_to_control_it_takes_its_first_child_or_disables_itself()
     {
         AikitController bare = null;
         Scene s = Harness.Launch("ARCameraApp", beforeLoad: scene =>
@@ -122,7 +122,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_a_destroyed_gesture_object_is_left_out_of_the_camera_flip()
+    public void A_destroyed_GestureObject_is_left_out_of_the_camera_flip()
     {
         Scene s = Launch("MiteZoPlusDemo");
         LoveBirdController bird = s.Gesture<LoveBirdController>();
@@ -133,7 +133,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job15_camera_flip_hides_objects_resets_counters_and_cools_down_1s()
+    public void GestureObject_camera_flip_hides_objects_resets_counters_and_cools_down_1s()
     {
         Scene s = Launch("MiteZoPlusDemo");
         LoveBirdController bird = s.Gesture<LoveBirdController>();
@@ -152,7 +152,7 @@ public class EffectTests
     [InlineData(390, 490, 0.45f, true)]
     [InlineData(0, 880, 2f, true)]
     [InlineData(170, 710, 1.3f, false)]
-    public void Job16_two_palms_move_it_between_them_and_scale_it_to_0_4x_their_distance_clamped(int left, int right, float scale, bool hideIfNotTriggered)
+    public void ScaleAndMove_two_palms_move_it_between_them_and_scale_it_to_0_4x_their_distance_clamped(int left, int right, float scale, bool hideIfNotTriggered)
     {
         Scene s = Launch("ARCameraApp", "ScaledObject");
         s.Gesture<ScaledObject>().HideIfNotTriggered = hideIfNotTriggered;
@@ -164,7 +164,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job16_main_gesture_two_hand_palm_moves_the_newyear_object_to_that_hand()
+    public void ScaleAndMove_main_gesture_two_hand_palm_moves_the_newyear_object_to_that_hand()
     {
         Scene s = Launch("MiteZoPlusDemo", "NewYear");
         GameObject obj = s.Gesture<ScaledObject_newyear>().GestureGameObject[0];
@@ -175,7 +175,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job16_one_palm_beside_the_two_hand_palm_is_mirrored_across_it_for_the_scale()
+    public void ScaleAndMove_one_palm_beside_the_two_hand_palm_is_mirrored_across_it_for_the_scale()
     {
         Scene s = Launch("ARCameraApp", "ScaledObject");
         Run(s, "gesture 0 two_hand_palm 0.9 440 1400", "gesture 1 palm 0.9 170 1400", "wait 2");
@@ -185,7 +185,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job17_HeartBeating_fades_in_while_held_and_fades_out_then_deactivates_when_lost()
+    public void HeartBeating_fades_in_while_held_and_fades_out_then_deactivates_when_lost()
     {
         Scene s = Launch("MiteZoPlusDemo");
         GameObject heart = s.Gesture<HeartBeatingController>().GestureGameObject[0];
@@ -202,7 +202,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job18_HeartParticle_follows_the_hand_at_depth_from_size_emits_with_audio_and_stops_on_UpdateGesture_false()
+    public void HeartParticle_follows_the_hand_at_depth_from_size_emits_with_audio_and_stops_on_UpdateGesture_false()
     {
         Scene s = Launch("MiteZoPlusDemo");
         HeartParticleController hearts = s.Gesture<HeartParticleController>();
@@ -223,7 +223,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job19_PictureMask_opens_as_the_hands_spread_turns_with_them_and_resets_5s_after_fully_open()
+    public void PictureMask_opens_as_the_hands_spread_turns_with_them_and_resets_5s_after_fully_open()
     {
         Scene s = Launch("ARCameraApp", "PictureMask");
         PictureMaskController mask = s.Gesture<PictureMaskController>();
@@ -245,7 +245,7 @@ public class EffectTests
     [InlineData(76, true)]
     [InlineData(99, true)]
     [InlineData(100, false)]
-    public void Job19_PictureMask_starts_only_from_hands_76_to_99_px_apart(int gap, bool opens)
+    public void PictureMask_starts_only_from_hands_76_to_99_px_apart(int gap, bool opens)
     {
         Scene s = Launch("ARCameraApp", "PictureMask");
         Run(s, "gesture 0 palm 0.9 500 960", Invariant($"gesture 1 palm 0.9 {500 + gap} 960"), "wait 0.1",
@@ -254,7 +254,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job20_Snow_plays_on_gesture_frames_pauses_on_its_hand_and_never_moves()
+    public void Snow_plays_on_gesture_frames_pauses_on_its_hand_and_never_moves()
     {
         Scene s = Launch("MiteZoPlusDemo", "Christmas");
         GameObject snow = s.Gesture<SnowParticleController>().GestureGameObject[0];
@@ -273,7 +273,7 @@ public class EffectTests
     [InlineData(41.569f, 30f, 1f, true)]
     [InlineData(415.692f, 800f, 4f, true)]
     [InlineData(207.846f, 415f, 2.5f, false)]
-    public void Job21_Sparks_centre_between_two_hands_with_rate_and_speed_from_their_distance_clamped(float half, float rate, float speed, bool rightHand)
+    public void Sparks_centre_between_two_hands_with_rate_and_speed_from_their_distance_clamped(float half, float rate, float speed, bool rightHand)
     {
         Scene s = Launch("MiteZoPlusDemo", "NewYear");
         SparksParticleController sparks = s.Gesture<SparksParticleController>();
@@ -288,7 +288,7 @@ public class EffectTests
     }
 
     [Fact]
-    public void Job22_SelfRotate_turns_45_degrees_a_second_about_local_y()
+    public void SelfRotate_turns_45_degrees_a_second_about_local_y()
     {
         Scene s = Launch("MiteZoPlusDemo", "Christmas");
         CrystalBallController ball = s.Gesture<CrystalBallController>();

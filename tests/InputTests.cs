@@ -14,7 +14,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job05_editor_copies_simulator_slots_then_raises_OnGestureProcessed()
+    public void Editor_copies_simulator_slots_then_raises_OnGestureProcessed()
     {
         Scene scene = Harness.Launch("ARCameraApp");
         int raised = 0;
@@ -37,7 +37,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job05_editor_reads_nothing_while_the_simulator_is_inactive()
+    public void Editor_reads_nothing_while_the_simulator_is_inactive()
     {
         Scene scene = Harness.Launch("ARCameraApp");
         int raised = 0;
@@ -50,7 +50,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job06_android_creation_callback_makes_slots_and_each_slot_is_read()
+    public void Android_creation_callback_makes_slots_and_each_slot_is_read()
     {
         Scene scene = Harness.Launch("ARCameraApp", android: true);
         Assert.Empty(GarviNiaColorGesture.GestureList);
@@ -79,7 +79,7 @@ public class InputTests
     [InlineData(false, 0, 0)]
     [InlineData(true, 0x5A, 0)]
     [InlineData(false, 0, 1920)]
-    public void Job06_frame_handed_over_only_when_none_is_in_process_and_cut_to_the_buffer(bool inProcess, byte expected, int frameWidth)
+    public void Android_frame_handed_over_only_when_none_is_in_process_and_cut_to_the_buffer(bool inProcess, byte expected, int frameWidth)
     {
         Scene scene = Harness.Launch("ARCameraApp", android: true, beforeLoad: s => Player.CameraFrameWidth = frameWidth);
         ColorGesture.Current.ImageInProcess = inProcess;
@@ -94,7 +94,7 @@ public class InputTests
     [InlineData(false, 1280, 720, 1080, 0)]
     [InlineData(true, 320, 180, 270, 480)]
     [InlineData(true, 640, 360, 540, 960)]
-    public void Job06_algorithm_position_maps_to_screen_for_back_and_front(bool front, int x, int y, float sx, float sy)
+    public void Algorithm_position_maps_to_screen_for_back_and_front(bool front, int x, int y, float sx, float sy)
     {
         Scene scene = Harness.Launch("ARCameraApp", android: true, beforeLoad: s => s.CameraImage.UseFrontCamera = front);
         scene.Execute("gesture 0 palm 0.9 " + x + " " + y);
@@ -109,7 +109,7 @@ public class InputTests
     [InlineData(75, 0, false)]
     [InlineData(45, 60, false)]
     [InlineData(76, 0, true)]
-    public void Job06_IsHandValid_needs_more_than_75_pixels(float dx, float dy, bool valid)
+    public void IsHandValid_needs_more_than_75_pixels(float dx, float dy, bool valid)
     {
         Vector2 a = new Vector2(500, 900);
         Assert.Equal(valid, GarviNiaColorGesture.IsHandValid(a, new Vector2(a.x + dx, a.y + dy)));
@@ -121,7 +121,7 @@ public class InputTests
     [InlineData(true, 2, true, 1, true)]
     [InlineData(true, 1, true, 0, false)]
     [InlineData(true, 0, false, -1, false)]
-    public void Job07_camera_starts_on_the_right_device_fills_screen_width(bool android, int devices, bool front, int device, bool mirrored)
+    public void Camera_starts_on_the_right_device_fills_screen_width(bool android, int devices, bool front, int device, bool mirrored)
     {
         int started = 0;
         Scene scene = Harness.Launch("ARCameraApp", android, beforeLoad: s =>
@@ -148,7 +148,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job08_switch_flips_camera_with_cooldown_and_rearms_button()
+    public void Switch_button_flips_camera_with_cooldown_and_rearms_button()
     {
         Scene scene = Harness.Launch("ARCameraApp", android: true);
         GameObject aikit = scene.Gesture<AikitController>().GestureGameObject[0];
@@ -182,7 +182,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job09_buffer_keeps_59_frames_and_shows_the_oldest()
+    public void Buffer_keeps_59_frames_and_shows_the_oldest()
     {
         Scene scene = Harness.Launch("ARCameraApp", buffer: true);
         scene.Execute("wait 1");
@@ -195,7 +195,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job09_after_a_camera_flip_the_buffer_copies_the_new_camera()
+    public void After_a_camera_flip_the_buffer_copies_the_new_camera()
     {
         Scene scene = Harness.Launch("ARCameraApp", android: true, buffer: true);
         scene.Execute("click switch");
@@ -205,7 +205,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job23_simulator_input_keeps_local_z_at_zero()
+    public void Simulator_input_keeps_local_z_at_zero()
     {
         Scene scene = Harness.Launch("ARCameraApp");
         Transform hand = scene.Simulator.SimulatedGestureDataInput[0].transform;
@@ -215,7 +215,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job26_android_bridge_calls_reach_java_and_bitmap_waits_for_fresh_frame()
+    public void Android_bridge_calls_reach_java_and_bitmap_waits_for_fresh_frame()
     {
         Scene scene = Harness.Launch("ARCameraApp", android: true);
         scene.Execute("wait 0.1");
@@ -241,7 +241,7 @@ public class InputTests
     }
 
     [Fact]
-    public void Job26_off_android_bridge_answers_defaults()
+    public void Off_Android_bridge_answers_defaults()
     {
         Harness.Launch("ARCameraApp");
         GarviNiaColorGesture bridge = GarviNiaColorGesture.Instance;

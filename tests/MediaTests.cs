@@ -26,7 +26,7 @@ public class MediaTests
     [InlineData(1.1, "1")]
     [InlineData(2.9, "0")]
     [InlineData(3.1, null)]
-    public void Job10_capture_as_shipped_counts_down_2_1_0_a_second_apart_then_records(double after, string digit)
+    public void Capture_as_shipped_counts_down_2_1_0_a_second_apart_then_records(double after, string digit)
     {
         Scene scene = Launch(android: true);
         Assert.Equal(ButtonMediaController.FunctionMode.Video, ButtonMediaController.CurrentFunctionMode);
@@ -51,7 +51,7 @@ public class MediaTests
     [Theory]
     [InlineData(false, "../")]
     [InlineData(true, "/storage/emulated/0/DCIM/")]
-    public void Job11_photo_mode_writes_a_screen_sized_png_named_by_time(bool android, string folder)
+    public void Photo_mode_writes_a_screen_sized_png_named_by_time(bool android, string folder)
     {
         Scene scene = Launch(android, ButtonMediaController.FunctionMode.Photo);
         scene.Execute("click capture");
@@ -101,7 +101,7 @@ public class MediaTests
     }
 
     [Fact]
-    public void Job12_second_click_stops_recording_and_renames_the_newest_video_into_the_gallery()
+    public void Video_second_click_stops_recording_and_renames_the_newest_video_into_the_gallery()
     {
         Scene scene = Launch(android: true);
         scene.Execute("click capture");
@@ -142,7 +142,7 @@ public class MediaTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void Job13_gallery_button_opens_the_gallery_on_Android_only(bool android)
+    public void Gallery_button_opens_the_gallery_on_Android_only(bool android)
     {
         Scene scene = Launch(android);
         scene.Execute("click gallery");
@@ -158,7 +158,7 @@ public class MediaTests
     [InlineData(30.2, true)]
     [InlineData(49.8, true)]
     [InlineData(50.3, false)]
-    public void Job14_banner_is_shown_20s_then_hidden_10s_repeating(double at, bool shown)
+    public void Banner_is_shown_20s_then_hidden_10s_repeating(double at, bool shown)
     {
         Scene scene = Launch(android: false);
         BannerView banner = BannerView.Last;
@@ -190,7 +190,7 @@ public class MediaTests
     [InlineData(false, true, false)]
     [InlineData(true, false, false)]
     [InlineData(true, true, true)]
-    public void Job24_TickCounter_times_sections_only_while_enabled_and_prints_once(bool atStart, bool atEnd, bool timed)
+    public void TickCounter_times_sections_only_while_enabled_and_prints_once(bool atStart, bool atEnd, bool timed)
     {
         TickCounter counter = new TickCounter();
         counter.Enable(atStart);
@@ -222,7 +222,7 @@ public class MediaTests
     }
 
     [Fact]
-    public void Job25_singletons_are_made_once_and_Release_destroys_the_AdManager_object()
+    public void Singletons_are_made_once_and_Release_destroys_the_AdManager_object()
     {
         Assert.Same(SingletonClass<TickCounter>.instance, SingletonClass<TickCounter>.instance);
         Scene scene = Launch(android: false);

@@ -22,7 +22,7 @@ public class SceneTests
     [InlineData("ARCameraApp", "Aikit", "palm")]
     [InlineData("ColorGestureDemo", "Aikit", "palm")]
     [InlineData("MiteZoPlusDemo", "Valentine", "heart fheart yeah beg hand2up")]
-    public void Job01_start_shows_first_stage_plays_switch_audio_collects_its_titles(string name, string first, string titles)
+    public void Scene_start_shows_first_stage_plays_switch_audio_collects_its_titles(string name, string first, string titles)
     {
         Scene scene = Harness.Launch(name);
         scene.Execute("wait 0.1");
@@ -35,7 +35,7 @@ public class SceneTests
     [Theory]
     [InlineData("ARCameraApp")]
     [InlineData("ColorGestureDemo")]
-    public void Job01_start_collapses_panel_keeping_full_size_in_name_and_fades_welcome_out(string name)
+    public void Scene_start_collapses_panel_keeping_full_size_in_name_and_fades_welcome_out(string name)
     {
         Scene scene = Harness.Launch(name);
         scene.Execute("wait 0.1");
@@ -55,7 +55,7 @@ public class SceneTests
     [InlineData(true, 2199, true, 15)]
     [InlineData(true, 2200, false, -1)]
     [InlineData(false, 1000, false, -1)]
-    public void Job01_ARCameraApp_locks_15_fps_only_on_mobile_below_2200_MHz(bool android, int mhz, bool lowEnd, int fps)
+    public void ARCameraApp_locks_15_fps_only_on_mobile_below_2200_MHz(bool android, int mhz, bool lowEnd, int fps)
     {
         Harness.Launch("ARCameraApp", android, beforeLoad: s => Player.ProcessorFrequency = mhz).Execute("wait 0.1");
         Assert.Equal(lowEnd, TotalManager_ARCameraApp.IsLowEndDevice);
@@ -72,7 +72,7 @@ public class SceneTests
     [InlineData("MiteZoPlusDemo", "0.5", "1.2", "NewYear")]
     [InlineData("MiteZoPlusDemo", "0.49", "1.2", "Valentine")]
     [InlineData("MiteZoPlusDemo", "0.9", "0.9", "Valentine")]
-    public void Job02_okay_held_over_1s_at_confidence_half_switches_after_shock_wave(string name, string confidence, string hold, string next)
+    public void Okay_held_over_1s_at_confidence_half_switches_after_shock_wave(string name, string confidence, string hold, string next)
     {
         Scene scene = Harness.Launch(name);
         string first = Shown(scene, "wait 0.1");
@@ -86,7 +86,7 @@ public class SceneTests
     [InlineData("ARCameraApp", "PictureMask", "ScaledObject")]
     [InlineData("ColorGestureDemo", "PictureMask", "ScaledObject")]
     [InlineData("MiteZoPlusDemo", "NewYear", "Christmas")]
-    public void Job02_second_switch_needs_a_different_gesture_not_a_longer_hold_or_lost_hand(string name, string second, string third)
+    public void Second_switch_needs_a_different_gesture_not_a_longer_hold_or_lost_hand(string name, string second, string third)
     {
         Scene scene = Harness.Launch(name);
         Assert.Equal(second, Shown(scene, "wait 0.1", "gesture 0 okay 0.9 540 960", "wait 1.2", "wait 1"));
@@ -99,7 +99,7 @@ public class SceneTests
     [InlineData("ARCameraApp", "PictureMask ScaledObject VELLAVANCamera Aikit")]
     [InlineData("ColorGestureDemo", "PictureMask ScaledObject VELLAVANCamera Aikit")]
     [InlineData("MiteZoPlusDemo", "NewYear Christmas Thanksgiving Valentine")]
-    public void Job02_switch_skips_disabled_stages_and_wraps_to_the_first(string name, string order)
+    public void Stage_switch_skips_disabled_stages_and_wraps_to_the_first(string name, string order)
     {
         Scene scene = Harness.Launch(name);
         scene.Execute("wait 0.1");
@@ -109,7 +109,7 @@ public class SceneTests
     [Theory]
     [InlineData("ARCameraApp")]
     [InlineData("ColorGestureDemo")]
-    public void Job02_one_enabled_stage_never_switches(string name)
+    public void One_enabled_stage_never_switches(string name)
     {
         Scene scene = Harness.Launch(name);
         foreach (dynamic stage in Stages(scene)) stage.Enabled = stage.Name == "PictureMask";
@@ -122,7 +122,7 @@ public class SceneTests
     [Theory]
     [InlineData("ARCameraApp")]
     [InlineData("ColorGestureDemo")]
-    public void Job03_instruction_button_tweens_panel_open_with_pressed_sprite_then_closed(string name)
+    public void Instruction_button_tweens_panel_open_with_pressed_sprite_then_closed(string name)
     {
         Scene scene = Harness.Launch(name);
         RectTransform panel = scene.Panels["Aikit"];
@@ -144,7 +144,7 @@ public class SceneTests
     [Theory]
     [InlineData(false, 100)]
     [InlineData(true, 800)]
-    public void Job03_ARCameraApp_touch_off_UI_collapses_panel_touch_on_UI_does_not(bool onUI, float width)
+    public void ARCameraApp_touch_off_UI_collapses_panel_touch_on_UI_does_not(bool onUI, float width)
     {
         Scene scene = Harness.Launch("ARCameraApp");
         scene.Execute("wait 0.1");
@@ -160,7 +160,7 @@ public class SceneTests
     [InlineData("ARCameraApp", "1.1", false)]
     [InlineData("ColorGestureDemo", "0.9", true)]
     [InlineData("ColorGestureDemo", "1.1", false)]
-    public void Job04_back_twice_within_1s_quits_else_each_press_toasts(string name, string gap, bool quits)
+    public void Back_twice_within_1s_quits_else_each_press_toasts(string name, string gap, bool quits)
     {
         Scene scene = Harness.Launch(name, android: true);
         scene.Execute("wait 1.5");
